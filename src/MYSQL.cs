@@ -204,14 +204,13 @@ namespace talverex
             }
         }
 
-        public static void ClearAllText()
+        public static void ClearAllText(Form main)
         {
-            Form main = new Form();
             foreach (Control c in main.Controls)
             {
                 if (c is TextBox || c is ComboBox)
                 {
-                    ((TextBox)c).Text = string.Empty;
+                    c.Text = string.Empty;
                 }
             }
         }
