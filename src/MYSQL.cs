@@ -330,11 +330,11 @@ namespace talverex
                 // credentials travel in the query string.
                 if (MYSQL.Conn02 == 1)
                 {
-                    GetRequest = "http://203.0.113.1:70/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? "") + ""; //外网：
+                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost1"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? "") + ""; //外网：
                 }
                 if (MYSQL.Conn02 == 2)
                 {
-                    GetRequest = "http://203.0.113.2:70/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? "") + ""; //外网：
+                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost2"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? "") + ""; //外网：
                 }
 
                 System.Net.WebRequest request = System.Net.WebRequest.Create(GetRequest);

@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -62,6 +64,40 @@ namespace talverex.Tests
                 Assert.Equal("", text.Text);
                 Assert.Equal("", combo.Text);
                 Assert.Equal("c", label.Text);
+            }
+        }
+
+        [Fact]
+        public void AnimateWindowHidesAndShowsTheForm()
+        {
+            using (Form form = new Form { BackColor = Color.Magenta, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(50, 50, 200, 200) })
+            {
+                Color before = Pixel(150, 150);
+                form.Show();
+                Color shown = Pixel(150, 150);
+                Assert.NotEqual(before, shown);
+                MYSQL.AnimateWindow(form.Handle, 200, MYSQL.AW_HIDE | MYSQL.AW_BLEND);
+                Assert.Equal(before, Pixel(150, 150));
+                MYSQL.AnimateWindow(form.Handle, 200, MYSQL.AW_ACTIVATE | MYSQL.AW_BLEND);
+                Assert.Equal(shown, Pixel(150, 150));
+            }
+        }
+
+        /// <summary>The colour on the screen at x, y once the form has drawn itself.</summary>
+        static Color Pixel(int x, int y)
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            using (Bitmap bitmap = new Bitmap(1, 1))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    g.CopyFromScreen(x, y, 0, 0, new Size(1, 1));
+                }
+                return bitmap.GetPixel(0, 0);
             }
         }
     }
