@@ -17,7 +17,7 @@ namespace talverex.Tests
         }
 
         /// <summary>After ms, closes the box titled title; found tells whether it was still open.</summary>
-        static Timer CloseAfter(int ms, string title, Action<bool> found)
+        internal static Timer CloseAfter(int ms, string title, Action<bool> found)
         {
             Timer timer = new Timer { Interval = ms };
             timer.Tick += (s, e) =>
