@@ -227,11 +227,9 @@ namespace talverex
                     saveDialog.DefaultExt = "xlsx";
                     saveDialog.Filter = "Excel文件|*.xlsx";
                     saveDialog.FileName = fileName;
-                    saveDialog.ShowDialog();
+                    DialogResult result = saveDialog.ShowDialog();
                     saveFileName = saveDialog.FileName;
-                    // A cancelled dialog leaves the preset fileName in place, so this check only
-                    // returns early when that name has no dot.
-                    if (saveFileName.IndexOf(".") < 0) return; //被点了取消
+                    if (result != DialogResult.OK) return; //被点了取消
                     Microsoft.Office.Interop.Excel.Application xlApp = new Microsoft.Office.Interop.Excel.Application();
                     if (xlApp == null)
                     {
@@ -263,6 +261,7 @@ namespace talverex
                         System.Windows.Forms.Application.DoEvents();
                     }
                     worksheet.Columns.EntireColumn.AutoFit();//列宽自适应
+                    bool saved = false;
                     if (saveFileName != "")
                     {
                         try
@@ -272,19 +271,18 @@ namespace talverex
                             // workbook.
                             workbook.Saved = true;
                             workbook.SaveCopyAs(saveFileName);
+                            saved = true;
                         }
                         catch (Exception ex)
                         {
                             MessageBox.Show("导出文件时出错,文件可能正被打开！\n" + ex.Message);
                         }
                     }
-                    // The success message below is shown even when SaveCopyAs failed and its own
-                    // error was shown.
                     xlApp.Quit();
                     // Forcing a collection releases the COM wrappers so the Excel process can
                     // exit.
                     GC.Collect();//强行销毁
-                    MessageBox.Show(fileName + "保存成功", "提示", MessageBoxButtons.OK);
+                    if (saved) MessageBox.Show(fileName + "保存成功", "提示", MessageBoxButtons.OK);
                 }
                 else
                 {

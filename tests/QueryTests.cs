@@ -55,7 +55,7 @@ namespace talverex.Tests
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal(2L, table.Rows[1]["ID"]);
             Assert.Equal("二", table.Rows[1]["NAME"]);
-            Assert.Equal(0, MYSQL.dt("SELECT ID FROM NO_SUCH_TABLE").Columns.Count);
+            Assert.Empty(MYSQL.dt("SELECT ID FROM NO_SUCH_TABLE").Columns);
         }
 
         [Fact]
