@@ -47,21 +47,24 @@ namespace talverex.Tests
             string registered = "http://127.0.0.1/" + Guid.NewGuid(), unregistered = "http://127.0.0.1/" + Guid.NewGuid();
             bool failed = false;
             // a failure shows a box titled "提示"
-            using (NoticeTests.CloseAfter(5000, "提示", found => failed = found))
+            using (NoticeTests.CloseAfter(5000, "提示", found => failed |= found))
             {
                 MYSQL.OpenDefaultBrowserUrl(unregistered);
-                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command"))
-                {
-                    key.SetValue("", "\"" + Path.Combine(Stubs, "bin/iexplore.exe") + "\" %1");
-                }
-                try
+            }
+            using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command"))
+            {
+                key.SetValue("", "\"" + Path.Combine(Stubs, "bin/iexplore.exe") + "\" %1");
+            }
+            try
+            {
+                using (NoticeTests.CloseAfter(5000, "提示", found => failed |= found))
                 {
                     MYSQL.OpenDefaultBrowserUrl(registered);
                 }
-                finally
-                {
-                    Registry.ClassesRoot.DeleteSubKeyTree("http");
-                }
+            }
+            finally
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree("http");
             }
             Assert.False(failed);
             Assert.Equal("iexplore.exe", OpenedWith(registered));
