@@ -11,7 +11,7 @@ namespace talverex.Tests
     /// <summary>Network state through the wininet stand-in, URLs through the stand-in browser of stubs/bin.</summary>
     public class BrowserTests
     {
-        static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+        internal static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
 
         [Fact]
         public void GetNetConStatusAgreesWithTheInterfaces()

@@ -9,7 +9,7 @@ namespace talverex.Tests
     /// <summary>XXTZ through the SMS gateway stand-in, and the boxes it shows.</summary>
     public class NoticeTests
     {
-        static readonly string Outbox = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data/sms-outbox.txt"));
+        static readonly string Outbox = Path.Combine(BrowserTests.Stubs, "data/sms-outbox.txt");
 
         public NoticeTests()
         {
