@@ -101,23 +101,24 @@ namespace talverex
         #endregion
 
         /// <summary>
-        /// Unlike Scalar, shuzu and dt, this lets exceptions reach the caller. If Open or
-        /// ExecuteNonQuery throws, the connection is not disposed. The return value is the affected
-        /// row count.
+        /// Unlike Scalar, shuzu and dt, this lets exceptions reach the caller. The return value is
+        /// the affected row count.
         /// </summary>
         public static int NonQuery(string Tsql)
         {
-            SqlConnection cone = new SqlConnection(MYSQL.Conn01);
-            cone.Open();
-            SqlCommand comd = new SqlCommand(Tsql, cone);
-            // 720 seconds, twelve minutes, so long-running statements are not cut off at the
-            // default limit.
-            comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
-            int aa = Convert.ToInt32(comd.ExecuteNonQuery());
-            cone.Dispose();
-            cone.Close();
+            using (SqlConnection cone = new SqlConnection(MYSQL.Conn01))
+            {
+                cone.Open();
+                SqlCommand comd = new SqlCommand(Tsql, cone);
+                // 720 seconds, twelve minutes, so long-running statements are not cut off at the
+                // default limit.
+                comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
+                int aa = Convert.ToInt32(comd.ExecuteNonQuery());
+                cone.Dispose();
+                cone.Close();
 
-            return aa;
+                return aa;
+            }
         }
         /// <summary>
         /// Any failure, including a bad connection string, comes back as the string " -1" with a
@@ -128,17 +129,19 @@ namespace talverex
             try
             {
 
-                SqlConnection conn = new SqlConnection(MYSQL.Conn01);
-                conn.Open();
-                SqlCommand comd = new SqlCommand(Tsql, conn);
-                comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
+                using (SqlConnection conn = new SqlConnection(MYSQL.Conn01))
+                {
+                    conn.Open();
+                    SqlCommand comd = new SqlCommand(Tsql, conn);
+                    comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
 
-                string aa = Convert.ToString(comd.ExecuteScalar());
+                    string aa = Convert.ToString(comd.ExecuteScalar());
 
-                conn.Dispose();
-                conn.Close();
+                    conn.Dispose();
+                    conn.Close();
 
-                return aa;
+                    return aa;
+                }
             }
             catch (Exception)
             {
@@ -155,22 +158,24 @@ namespace talverex
             try
             {
 
-                SqlConnection conn = new SqlConnection(MYSQL.Conn01);
-                conn.Open();
-                SqlCommand comd = new SqlCommand(Tsql, conn);
-                SqlDataReader dr;
-                dr = comd.ExecuteReader();
-                List<string> array = new List<string>();
-                while (dr.Read())
+                using (SqlConnection conn = new SqlConnection(MYSQL.Conn01))
                 {
-                    // Only the first column of each row is collected.
-                    array.Add(dr[0].ToString());//可以修改为其他列
+                    conn.Open();
+                    SqlCommand comd = new SqlCommand(Tsql, conn);
+                    SqlDataReader dr;
+                    dr = comd.ExecuteReader();
+                    List<string> array = new List<string>();
+                    while (dr.Read())
+                    {
+                        // Only the first column of each row is collected.
+                        array.Add(dr[0].ToString());//可以修改为其他列
 
+                    }
+                    dr.Close();
+                    conn.Dispose();
+                    conn.Close();
+                    return array;
                 }
-                dr.Close();
-                conn.Dispose();
-                conn.Close();
-                return array;
             }
             catch (Exception)
             {
@@ -282,7 +287,7 @@ namespace talverex
                     // Forcing a collection releases the COM wrappers so the Excel process can
                     // exit.
                     GC.Collect();//强行销毁
-                    if (saved) MessageBox.Show(fileName + "保存成功", "提示", MessageBoxButtons.OK);
+                    if (saved) MessageBox.Show(saveFileName + "保存成功", "提示", MessageBoxButtons.OK);
                 }
                 else
                 {
@@ -344,12 +349,13 @@ namespace talverex
                 System.IO.StreamReader reader = new System.IO.StreamReader(s, Encoding.UTF8);
                 // The reply must be a JSON object with "success" and "message" keys. If either is
                 // missing, the indexer returns null and ToString throws, which the catch reports.
-                JObject jo01 = (JObject)JsonConvert.DeserializeObject(reader.ReadToEnd());
-                string success = jo01["success"].ToString();
-                string msg01 = jo01["message"].ToString();
+                string reply = reader.ReadToEnd();
                 reader.Close();
 
                 response.Close();
+                JObject jo01 = (JObject)JsonConvert.DeserializeObject(reply);
+                string success = jo01["success"].ToString();
+                string msg01 = jo01["message"].ToString();
                 // Only the exact text "false" counts as failure. Any other value is treated as
                 // success.
                 if (success == "false")
@@ -477,9 +483,7 @@ namespace talverex
         public static string StringToSHA1Hash(string inputString)
         {
             SHA1CryptoServiceProvider sha = new SHA1CryptoServiceProvider();
-            // ASCII encoding turns non-ASCII characters into '?', so such inputs hash the same as
-            // their '?' form.
-            byte[] bytes_sha1_in = System.Text.Encoding.ASCII.GetBytes(inputString);
+            byte[] bytes_sha1_in = System.Text.Encoding.UTF8.GetBytes(inputString);
             byte[] bytes_sha1_out = sha.ComputeHash(bytes_sha1_in);
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < bytes_sha1_out.Length; i++)
@@ -533,18 +537,18 @@ namespace talverex
         {
             try
             {
-                // The default value has the form "path\browser.exe" args, with the path quoted.
+                // The default value has the form "path\browser.exe" args, the path quoted or not.
                 RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command\");
                 if (regKey != null)
                 {
                     string defaultBrowserPath = regKey.GetValue("").ToString();
                     int pathIndex = defaultBrowserPath.IndexOf(".exe", StringComparison.Ordinal);
                     if (pathIndex == -1) pathIndex = defaultBrowserPath.IndexOf(".EXE", StringComparison.Ordinal);
-                    // This assumes a leading quote. Starting at 1 skips it, and the length
-                    // pathIndex + 3 ends just after ".exe". For "\"C:\\b.exe\" %1", pathIndex is 5
-                    // and the result is "C:\\b.exe". A value with no ".exe" gives -1 + 3, which
-                    // cuts the path short.
-                    defaultBrowserPath = defaultBrowserPath.Substring(1, pathIndex + 3);
+                    // A leading quote is skipped, and the path ends just after ".exe". For
+                    // "\"C:\\b.exe\" %1", pathIndex is 5 and the result is "C:\\b.exe". A value with no
+                    // ".exe" opens explorer.exe.
+                    int pathStart = defaultBrowserPath.StartsWith("\"") ? 1 : 0;
+                    defaultBrowserPath = pathIndex == -1 ? "explorer.exe" : defaultBrowserPath.Substring(pathStart, pathIndex + 4 - pathStart);
                     Process ie = Process.Start(defaultBrowserPath, url);
                     if (ie == null)
                     {

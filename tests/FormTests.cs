@@ -27,6 +27,7 @@ namespace talverex.Tests
         public void StringToSHA1HashGivesLowercaseHex()
         {
             Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", MYSQL.StringToSHA1Hash("abc"));
+            Assert.NotEqual(MYSQL.StringToSHA1Hash("密码"), MYSQL.StringToSHA1Hash("啊啊"));
         }
 
         [Fact]
