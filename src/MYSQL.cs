@@ -113,7 +113,7 @@ namespace talverex
                 // 720 seconds, twelve minutes, so long-running statements are not cut off at the
                 // default limit.
                 comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
-                int aa = Convert.ToInt32(comd.ExecuteNonQuery());
+                int aa = comd.ExecuteNonQuery();
                 cone.Dispose();
                 cone.Close();
 
@@ -146,8 +146,7 @@ namespace talverex
             catch (Exception)
             {
                 // Callers comparing against this value must include the leading space.
-                string cc = " -1";
-                return cc;
+                return " -1";
             }
         }
         //执行sql语句，返回一个数组
@@ -333,11 +332,11 @@ namespace talverex
                 // credentials travel in the query string.
                 if (MYSQL.Conn02 == 1)
                 {
-                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost1"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? "") + ""; //外网：
+                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost1"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? ""); //外网：
                 }
                 if (MYSQL.Conn02 == 2)
                 {
-                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost2"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? "") + ""; //外网：
+                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost2"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? ""); //外网：
                 }
 
                 System.Net.WebRequest request = System.Net.WebRequest.Create(GetRequest);
@@ -425,10 +424,10 @@ namespace talverex
             System.DateTime dt11 = System.DateTime.Now;
             // The date text is rebuilt and parsed back with the current culture, so it relies on
             // ToShortDateString and Convert.ToDateTime using the same format.
-            string sdt11 = System.DateTime.Now.ToShortDateString().ToString() + " 07:40:00";
-            string sdt12 = System.DateTime.Now.ToShortDateString().ToString() + " 12:00:00";
-            string sdt21 = System.DateTime.Now.ToShortDateString().ToString() + " 14:10:00";
-            string sdt22 = System.DateTime.Now.ToShortDateString().ToString() + " 18:50:00";
+            string sdt11 = System.DateTime.Now.ToShortDateString() + " 07:40:00";
+            string sdt12 = System.DateTime.Now.ToShortDateString() + " 12:00:00";
+            string sdt21 = System.DateTime.Now.ToShortDateString() + " 14:10:00";
+            string sdt22 = System.DateTime.Now.ToShortDateString() + " 18:50:00";
             if ((Convert.ToDateTime(sdt11) <= dt11 && Convert.ToDateTime(sdt12) >= dt11) || (Convert.ToDateTime(sdt21) <= dt11 && Convert.ToDateTime(sdt22) >= dt11))
             {
                 return 1;
