@@ -106,18 +106,18 @@ namespace talverex
         /// </summary>
         public static int NonQuery(string Tsql)
         {
-            using (SqlConnection cone = new SqlConnection(MYSQL.Conn01))
+            using (SqlConnection conn = new SqlConnection(MYSQL.Conn01))
             {
-                cone.Open();
-                SqlCommand comd = new SqlCommand(Tsql, cone);
+                conn.Open();
+                SqlCommand comd = new SqlCommand(Tsql, conn);
                 // 720 seconds, twelve minutes, so long-running statements are not cut off at the
                 // default limit.
                 comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
-                int aa = comd.ExecuteNonQuery();
-                cone.Dispose();
-                cone.Close();
+                int rows = comd.ExecuteNonQuery();
+                conn.Dispose();
+                conn.Close();
 
-                return aa;
+                return rows;
             }
         }
         /// <summary>
@@ -135,12 +135,12 @@ namespace talverex
                     SqlCommand comd = new SqlCommand(Tsql, conn);
                     comd.CommandTimeout = 720;//设置执行 Command 对象时的超时时间
 
-                    string aa = Convert.ToString(comd.ExecuteScalar());
+                    string result = Convert.ToString(comd.ExecuteScalar());
 
                     conn.Dispose();
                     conn.Close();
 
-                    return aa;
+                    return result;
                 }
             }
             catch (Exception)
@@ -327,19 +327,19 @@ namespace talverex
         {
             try
             {
-                string GetRequest = "";//请求地址
+                string requestUrl = "";//请求地址
                 // Phone and message are URL-escaped, and null becomes an empty string. The
                 // credentials travel in the query string.
                 if (MYSQL.Conn02 == 1)
                 {
-                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost1"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? ""); //外网：
+                    requestUrl = System.Configuration.ConfigurationManager.AppSettings["SmsHost1"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? ""); //外网：
                 }
                 if (MYSQL.Conn02 == 2)
                 {
-                    GetRequest = System.Configuration.ConfigurationManager.AppSettings["SmsHost2"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? ""); //外网：
+                    requestUrl = System.Configuration.ConfigurationManager.AppSettings["SmsHost2"] + "/V3.3/json/FarmerRecords/Sms.asmx/SendMessage?User=YOUR_SMS_USER&Password=YOUR_SMS_PASSWORD&Mobile=" + Uri.EscapeDataString(phone ?? "") + "&Message=" + Uri.EscapeDataString(Message ?? ""); //外网：
                 }
 
-                System.Net.WebRequest request = System.Net.WebRequest.Create(GetRequest);
+                System.Net.WebRequest request = System.Net.WebRequest.Create(requestUrl);
                 request.Method = "GET";
                 request.ContentType = "text/html;charset=UTF-8";//发送HTML指令
 
@@ -352,9 +352,9 @@ namespace talverex
                 reader.Close();
 
                 response.Close();
-                JObject jo01 = (JObject)JsonConvert.DeserializeObject(reply);
-                string success = jo01["success"].ToString();
-                string msg01 = jo01["message"].ToString();
+                JObject json = (JObject)JsonConvert.DeserializeObject(reply);
+                string success = json["success"].ToString();
+                string msg = json["message"].ToString();
                 // Only the exact text "false" counts as failure. Any other value is treated as
                 // success.
                 if (success == "false")
@@ -362,7 +362,7 @@ namespace talverex
                     // The killer is armed before the modal Show so its timer can fire while the
                     // box is open.
                     new MYSQL().StartKiller();
-                    MessageBox.Show("信息发送失败！         \r\n" + "错误提示：" + msg01, "信息发送提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show("信息发送失败！         \r\n" + "错误提示：" + msg, "信息发送提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
                 else
                 {
@@ -421,14 +421,14 @@ namespace talverex
         /// </summary>
         public static int ZT()
         {
-            System.DateTime dt11 = System.DateTime.Now;
+            System.DateTime now = System.DateTime.Now;
             // The date text is rebuilt and parsed back with the current culture, so it relies on
             // ToShortDateString and Convert.ToDateTime using the same format.
-            string sdt11 = System.DateTime.Now.ToShortDateString() + " 07:40:00";
-            string sdt12 = System.DateTime.Now.ToShortDateString() + " 12:00:00";
-            string sdt21 = System.DateTime.Now.ToShortDateString() + " 14:10:00";
-            string sdt22 = System.DateTime.Now.ToShortDateString() + " 18:50:00";
-            if ((Convert.ToDateTime(sdt11) <= dt11 && Convert.ToDateTime(sdt12) >= dt11) || (Convert.ToDateTime(sdt21) <= dt11 && Convert.ToDateTime(sdt22) >= dt11))
+            string morningStart = System.DateTime.Now.ToShortDateString() + " 07:40:00";
+            string morningEnd = System.DateTime.Now.ToShortDateString() + " 12:00:00";
+            string afternoonStart = System.DateTime.Now.ToShortDateString() + " 14:10:00";
+            string afternoonEnd = System.DateTime.Now.ToShortDateString() + " 18:50:00";
+            if ((Convert.ToDateTime(morningStart) <= now && Convert.ToDateTime(morningEnd) >= now) || (Convert.ToDateTime(afternoonStart) <= now && Convert.ToDateTime(afternoonEnd) >= now))
             {
                 return 1;
             }
@@ -548,8 +548,8 @@ namespace talverex
                     // ".exe" opens explorer.exe.
                     int pathStart = defaultBrowserPath.StartsWith("\"") ? 1 : 0;
                     defaultBrowserPath = pathIndex == -1 ? "explorer.exe" : defaultBrowserPath.Substring(pathStart, pathIndex + 4 - pathStart);
-                    Process ie = Process.Start(defaultBrowserPath, url);
-                    if (ie == null)
+                    Process browser = Process.Start(defaultBrowserPath, url);
+                    if (browser == null)
                     {
                         //使用资源管理器打开浏览器
                         Process defaultBrowser = Process.Start("explorer.exe", url);
